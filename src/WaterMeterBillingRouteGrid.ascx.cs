@@ -1,0 +1,39 @@
+namespace Welririx.MeterManagement.Water
+{
+	// Custom UserControl
+	public class WaterMeterBillingRouteGrid : System.Web.UI.UserControl
+	{
+		protected Welririx.UI.Web.Controls.Grid gridMeterPositions;
+		
+		protected Welririx.UI.Web.Controls.GridColumn colWaterMeterKey;
+		protected Welririx.UI.Web.Controls.GridColumn colHighRegister;
+		protected Welririx.UI.Web.Controls.GridColumn colLowRegisterKey;
+		protected Welririx.UI.Web.Controls.GridColumn colHighRegisterKey;
+		protected Welririx.UI.Web.Controls.GroupBox gaRouteAddresses;
+		
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			// Put user code to initialize the page here
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(System.EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,34 @@
+namespace Welririx.MeterManagement.Water
+{
+	// Custom UserControl
+	public class WaterMeterBillingTransferMeterPositions : Welririx.UI.Web.Controls.Page
+	{
+		protected Welririx.UI.Web.Controls.NavigationBar navBar;
+		protected Welririx.UI.Web.Controls.EditBox ebRouteId;
+		
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			// Put user code to initialize the page here
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(System.EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,44 @@
+namespace Welririx.MeterManagement.Water
+{
+	// Custom Page
+	public class WaterMeterBillingTransferRouteAddress : Welririx.UI.Web.Controls.Page
+	{
+		protected Welririx.UI.Web.Controls.NavigationBar navBar;
+		protected Welririx.UI.Web.Controls.Label Label2;
+		protected Welririx.UI.Web.Controls.Button Button1;
+		protected Welririx.UI.Web.Controls.Button Button2;
+		protected Welririx.UI.Web.Controls.Button Button3;
+		protected Welririx.UI.Web.Controls.TextTemplate ttTransfer;
+		protected Welririx.UI.Web.Controls.Label lblTransfer;
+		protected Welririx.UI.Web.Controls.TextTemplate ttSkip;
+		protected Welririx.UI.Web.Controls.Label lblMeterExists;
+		protected Welririx.UI.Web.Controls.TextTemplate ttStop;
+		protected Welririx.UI.Web.Controls.Label lblTransferMeter;
+		protected Welririx.UI.Web.Controls.Label Label3;
+		
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			// Put user code to initialize the page here
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(System.EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}
