@@ -2,7 +2,6 @@ using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.Core.Business;
 using Welririx.UI.Web.Controls;
-using Welririx.Core.Configuration;
 using Welririx.UI.Web.Events;
 using System.Collections;
 

@@ -3,9 +3,7 @@ using System.Xml.XPath;
 
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Errors;
 using Welririx.MeterManagement.Water;
-using Welririx.ServerApplication;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 

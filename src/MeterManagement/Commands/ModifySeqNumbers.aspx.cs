@@ -4,11 +4,8 @@ using System.Web;
 using System.Web.SessionState;
 using System.Xml.XPath;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Util;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Errors;
-using Welririx.ServerApplication;
 
 namespace Welririx.MeterManagement.Water
 {

@@ -2,7 +2,6 @@ using System;
 
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Errors;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 

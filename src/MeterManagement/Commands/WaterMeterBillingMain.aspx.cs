@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Xml.XPath;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Util;
 using Welririx.Core;
 
 namespace Welririx.MeterManagement.Water 

@@ -1,8 +1,6 @@
 using System;
-using Welririx.Application;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Service;
 
 namespace Welririx.MeterManagement.Water
 {

@@ -1,10 +1,6 @@
 using System;
-using Welririx.Core.Server;
-using Welririx.Core.Server.Messaging;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.ServerApplication;
-using Welririx.UI;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 

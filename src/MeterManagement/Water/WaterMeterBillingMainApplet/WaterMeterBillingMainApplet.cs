@@ -798,7 +798,7 @@ namespace Welririx.MeterManagement.Water
             IRoute route = (IRoute)CompList.GetByID(m_Route);
             if (route != null)
             {
-                result += CallChildApplet("Welririx.MeterManagement.Water.WaterMeterBillingMeterPositionSearchApplet",
+                result += CallChildApplet("Welririx.MeterManagement.Water.WaterMeterBillingMeterPositionUSSearchApplet",
                     new EventDelegate(OnMeterPositionSearchPopupClose), route.RouteId, route.RouteKey);
             }
             else

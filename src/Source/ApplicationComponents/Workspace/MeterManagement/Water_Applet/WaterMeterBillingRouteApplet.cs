@@ -352,7 +352,7 @@ namespace Welririx.MeterManagement.Water
             IRoute route = (IRoute)CompList.GetByID(m_Route);
             if (route != null)
             {
-                r += CallChildApplet("Welririx.MeterManagement.Water.WaterMeterBillingMeterPositionSearchApplet", new EventDelegate(OnMeterPositionSearchPopupClose), new object[] { route.RouteId, route.RouteKey });
+                r += CallChildApplet("Welririx.MeterManagement.Water.WaterMeterBillingMeterPositionUSSearchApplet", new EventDelegate(OnMeterPositionSearchPopupClose), new object[] { route.RouteId, route.RouteKey });
             }
             else
             {
