@@ -44,6 +44,12 @@ namespace Welririx.Tests
 			return value;
 		}
 
+		/// <summary>A control of the active window by ID.</summary>
+		protected static System.Web.UI.Control Control(string id)
+		{
+			return Welririx.Example.Browser.Find(WebHost.ActiveWindow.View, id);
+		}
+
 		protected static string[] Messages()
 		{
 			return WebHost.Messages.Select(m => m.Text).ToArray();
