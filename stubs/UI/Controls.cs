@@ -315,7 +315,8 @@ namespace Welririx.UI.Web.Controls
 
 		internal GridColumn ColumnOf(DataColumn column)
 		{
-			return m_Grid.Columns.FirstOrDefault(c => string.Equals(c.DataField ?? c.ID, column.ColumnName, StringComparison.OrdinalIgnoreCase))
+			return m_Grid.Columns.FirstOrDefault(c => string.Equals(c.ID, column.ColumnName, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(c.DataField, column.ColumnName, StringComparison.OrdinalIgnoreCase))
 				?? new GridColumn { ID = column.ColumnName, DataField = column.ColumnName };
 		}
 
