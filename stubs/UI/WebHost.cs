@@ -176,7 +176,7 @@ namespace Welririx.UI.Web
 			Result result = LoadView(applet, url, out view);
 			if (!result.IsSuccess) return result;
 			Controls.Page page = view as Controls.Page;
-			m_Windows.Add(new Window { Applet = applet, Url = url, View = view, Title = page != null && page.HeaderTitle != null ? page.HeaderTitle : title });
+			m_Windows.Add(new Window { Applet = applet, Url = url, View = view, Title = title ?? (page != null ? page.HeaderTitle : null) });
 			if (!m_PendingLoads.Contains(applet)) m_PendingLoads.Add(applet);
 			return result;
 		}

@@ -10,7 +10,11 @@ namespace Welririx.MeterManagement.Water
 	{
 		private readonly ReadingCycle m_ReadingCycle = new ReadingCycle();
 
-		public Route() : base("MeterManagement.Water", "Route") { }
+		/// <summary>A new route and its cycle hold the null defaults (a cycle code alone leaves the cycle's unit at "").</summary>
+		public Route() : base("MeterManagement.Water", "Route")
+		{
+			Clear();
+		}
 
 		public int RouteKey { get; set; }
 		public string RouteId { get; set; }
