@@ -104,7 +104,7 @@ namespace Welririx.Example
 					if (control is System.Web.UI.WebControls.WebControl && !((System.Web.UI.WebControls.WebControl)control).Enabled) { m_Out.WriteLine(control.ID + " is disabled"); break; }
 					if (string.IsNullOrEmpty(handler)) { m_Out.WriteLine(control.ID + " does nothing"); break; }
 					Result clicked = WebHost.Invoke(window.Applet, handler);
-					if (!clicked.IsSuccess && clicked.Code == 4) clicked = WebHost.Invoke(window.Applet, handler, control.ID);
+					if (!clicked.IsSuccess && clicked.Message.StartsWith("No method " + handler + " ")) clicked = WebHost.Invoke(window.Applet, handler, control.ID);
 					if (!clicked.IsSuccess) WebHost.Errors.Add(clicked);
 					break;
 				case "select":
