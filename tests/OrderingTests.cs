@@ -72,8 +72,8 @@ namespace Welririx.Tests
 			Run("select gridMeterPositions 5 3", "click ttMoveMeterPositions", "set refIndexNumber 1", "click nbOK");
 			Assert.Equal("3,5,1,2,4", Rows("rtaddrkey"));
 
-			Run("select gridMeterPositions 5 3", "click ttMoveMeterPositions", "set rbBelow true", "set refIndexNumber 5", "click nbOK");
-			Assert.Equal("1,2,4,3,5", Rows("rtaddrkey"));
+			Run("select gridMeterPositions 1 5", "click ttMoveMeterPositions", "set rbBelow true", "set refIndexNumber 5", "click nbOK");
+			Assert.Equal("3,2,4,5,1", Rows("rtaddrkey"));
 			Assert.Equal("1,2,3,4,5", Rows("indexno"));
 		}
 
