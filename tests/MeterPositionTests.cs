@@ -59,7 +59,7 @@ namespace Welririx.Tests
 		{
 			Run(RouteScreen, "click button1", "set ebStName Main", "click btnSearch", "select gridAddr 1-2 2-1 3-1", "click btnAppendToRoute", "click " + button);
 
-			Assert.Equal("Water Meter Route", WebHost.ActiveWindow.Title);
+			Assert.Equal("Billing Route", WebHost.ActiveWindow.Title);
 			Assert.Equal(expected, Positions(1, 4));
 			Assert.Equal("2,1,1,10", Positions(2, 4));
 			Assert.Equal(expected.Split('|').Length, Grid("gridMeterPositions").State.Rows.Count);

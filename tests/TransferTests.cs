@@ -43,7 +43,7 @@ namespace Welririx.Tests
 			Run("open WaterMeterBillingRouteApplet 1", "select gridMeterPositions 3", "click ttTransferMeterPositions",
 				"set ebRouteId X9", "click nbOK");
 
-			Assert.Equal("Water Meter Route", WebHost.ActiveWindow.Title);
+			Assert.Equal("Billing Route", WebHost.ActiveWindow.Title);
 			Assert.Equal(new[] { "1", "2" }, Keys("gridMeterPositions"));
 			Assert.Equal("3,1,1,,", Positions(3));
 			Assert.Empty(Messages());
