@@ -9,7 +9,7 @@ if ! pg_isready -q -h localhost; then
 	for _ in $(seq 30); do pg_isready -q -h localhost && break; sleep 1; done
 fi
 if ! psql -d postgres -c 'select 1' >/dev/null 2>&1 && [ "$(id -u)" = 0 ]; then
-	su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD '$PGPASSWORD'\""
+	env -u PGHOST su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD '$PGPASSWORD'\""
 fi
 if [ "$2" = fresh ]; then dropdb --if-exists "$DB_NAME"; fi
 if ! psql -d "$DB_NAME" -c 'select 1' >/dev/null 2>&1; then
