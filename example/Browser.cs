@@ -37,6 +37,7 @@ namespace Welririx.Example
 			"rearrange <grid> <key>... drag the rows into this order\n" +
 			"call <method> [args]      call a method of the active applet\n" +
 			"answer Yes|No             answer the open question\n" +
+			"close                     close the top window (its close box)\n" +
 			"show | help | quit";
 
 		/// <summary>Runs one action line; false on quit.</summary>
@@ -70,8 +71,12 @@ namespace Welririx.Example
 		private void Act(Window window, string verb, string[] rest)
 		{
 			Control control = Find(window.View, rest.Length > 0 ? rest[0] : "");
-			if (control == null && verb != "menu" && verb != "node" && verb != "expand") { m_Out.WriteLine("No control " + (rest.Length > 0 ? rest[0] : "")); return; }
+			Tree tree = Descendants(window.View).OfType<Tree>().FirstOrDefault();
 			Grid grid = control as Grid;
+			if (verb == "close") { WebHost.Event("DefaultCloseRule"); return; }
+			if (verb == "menu" || verb == "node" || verb == "expand") { if (tree == null) { m_Out.WriteLine("This window has no tree"); return; } }
+			else if (control == null) { m_Out.WriteLine("No control " + (rest.Length > 0 ? rest[0] : "")); return; }
+			else if (grid == null && (verb == "select" || verb == "delete" || verb == "cell" || verb == "rearrange")) { m_Out.WriteLine(control.ID + " is not a grid"); return; }
 			switch (verb)
 			{
 				case "set":
@@ -85,17 +90,15 @@ namespace Welririx.Example
 					break;
 				case "node":
 				case "expand":
-					Tree tree = Descendants(window.View).OfType<Tree>().First();
 					tree.Selection = new TreeSelectionState { ActionNodeId = rest[0] };
 					WebHost.Event(verb == "node" ? tree.OnNodeClick : tree.OnExpand);
 					break;
 				case "menu":
-					Tree menuTree = Descendants(window.View).OfType<Tree>().First();
-					MenuCommand command = ((MenuCommandCollection)menuTree.Menus[rest[0]] ?? new MenuCommandCollection()).Cast<MenuCommand>()
+					MenuCommand command = ((MenuCommandCollection)tree.Menus[rest[0]] ?? new MenuCommandCollection()).Cast<MenuCommand>()
 						.FirstOrDefault(c => c.Text == string.Join(" ", rest.Skip(1)));
 					if (command == null) { m_Out.WriteLine("No such menu command"); break; }
 					if (command.ViewAccessId != 0 && !WebHost.CurrentUser.HasAccess(command.ViewAccessId)) { m_Out.WriteLine("Access denied"); break; }
-					menuTree.Selection = new TreeSelectionState { ActionNodeId = rest[0] };
+					tree.Selection = new TreeSelectionState { ActionNodeId = rest[0] };
 					WebHost.Event(command.Handler);
 					break;
 				case "click":
@@ -116,7 +119,8 @@ namespace Welririx.Example
 					if (!string.IsNullOrEmpty(grid.OnRowsDeleted)) WebHost.Event(grid.OnRowsDeleted);
 					break;
 				case "cell":
-					GridColumn column = grid.Columns.First(c => c.ID == rest[2]);
+					GridColumn column = grid.Columns.FirstOrDefault(c => c.ID == rest[2]);
+					if (column == null) { m_Out.WriteLine(grid.ID + " has no column " + rest[2]); break; }
 					WebHost.Event(column.OnClick, new object[] { new object[] { Parse(rest[1]) } });
 					break;
 				case "rearrange":

@@ -95,6 +95,21 @@ namespace Welririx.Tests
 		}
 
 		[Fact]
+		public void ClosingTheCycleAndScheduleWindowsWithoutSavingChangesNothing()
+		{
+			Sql("INSERT INTO metermanagement_water.readingcycle(code) VALUES ('C1')");
+			Sql("INSERT INTO metermanagement_water.route(routeid, cyclecode, nextscheddate) VALUES ('R1', 'C1', '2024-02-01')");
+
+			Run("open WaterMeterBillingMainApplet", "menu Root Create a Reading Cycle", "set ebCode C9", "close",
+				"menu Cycle_C1 Set Next Scheduled Date", "set ebNextScheduledDate 2024-06-15", "close");
+
+			Assert.Single(WebHost.Windows);
+			Assert.Empty(WebHost.Errors);
+			Assert.Equal(new[] { "C1" }, ((Tree)Control("trCycle")).Root.Children.Select(n => n.Text));
+			Assert.Equal("C1 R1 2024-02-01", Scalar("SELECT string_agg(code, ',') || ' ' || (SELECT routeid || ' ' || nextscheddate::date FROM metermanagement_water.route) FROM metermanagement_water.readingcycle"));
+		}
+
+		[Fact]
 		public void SetNextScheduledDateRefusesACycleWithoutRoutesAnUnknownCycleAndNoCycle()
 		{
 			Sql("INSERT INTO metermanagement_water.readingcycle(code) VALUES ('C1'), ('C2')");

@@ -140,7 +140,7 @@ namespace Welririx.UI.Web
 		public Result CloseModalView(bool refresh, params object[] args) { return WebHost.CloseWindow(this, args); }
 		public Result CloseModalView(params object[] args) { return WebHost.CloseWindow(this, args); }
 		public Result CloseView(bool refresh, object[] args) { return WebHost.CloseWindow(this, args); }
-		public Result DefaultCloseRule() { return WebHost.CloseWindow(this, null); }
+		public Result DefaultCloseRule() { return WebHost.CloseWindow(this, new object[0]); }
 		#endregion
 
 		#region Child applets
