@@ -22,7 +22,7 @@ namespace Welririx.Tests
 				+ "('10', 'N', 'Main', 'St', 'North', 'SD1', NULL), ('11', NULL, 'Main', 'St', 'North', 'SD2', NULL), "
 				+ "('12', NULL, 'Main', 'St', 'South', 'SD1', NULL), ('13', NULL, 'Main', 'St', 'North', 'SD1', '2000-01-01'), "
 				+ "('20', NULL, 'Oak', 'Ave', 'North', 'SD1', '2999-01-01')");
-			Sql("INSERT INTO assetmanagement.assetlocation(addrkey, position, assettype) VALUES (1, 2, 42), (3, 1, 42), (3, 5, 7)");
+			Sql("INSERT INTO assetmanagement.assetlocation(addrkey, position, assettype) VALUES (1, 1, 42), (1, 2, 42), (3, 1, 42), (3, 5, 7)");
 			Sql("INSERT INTO metermanagement_water.rtaddr(routekey, addrkey, position, indexno, seqno, fieldcode, comments, rereadrequest) "
 				+ "VALUES (2, 2, 1, 1, 10, 'F2', 'old route', 77), (1, 5, 1, 3, 30, 'FX', 'first', NULL)");
 		}

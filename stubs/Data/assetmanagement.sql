@@ -17,8 +17,8 @@ CREATE TABLE assetmanagement_water.compwmtr (
 	outforactivity boolean NOT NULL DEFAULT false
 );
 
--- The meter positions of an address: its location of asset type 42 holds in position how many there are
--- (the meter position search reads the first such row and lists positions n down to 1; none counts as one).
+-- The meter positions of an address: a location of asset type 42 holds the number of each one in position
+-- (the meter position search lists positions from the highest number down to 1; none counts as one).
 CREATE TABLE assetmanagement.assetlocation (
 	locationkey serial PRIMARY KEY,
 	addrkey int,

@@ -206,13 +206,12 @@ namespace Welririx.UI.Web.Controls
 		public bool Hidden { get; set; }
 	}
 
-	/// <summary>A grid; KeyColumn names the key of its rows, SortColumn the column its rows are shown in order of, Bind a CompList collection shown in it.</summary>
+	/// <summary>A grid; KeyColumn names the key of its rows, Bind a CompList collection shown in it.</summary>
 	public class Grid : System.Web.UI.WebControls.WebControl, IBindable
 	{
 		private GridState m_State;
 		public string Bind { get; set; }
 		public string KeyColumn { get; set; }
-		public string SortColumn { get; set; }
 		public string OnRowsDeleted { get; set; }
 		public string OnRearrange { get; set; }
 
@@ -269,7 +268,6 @@ namespace Welririx.UI.Web.Controls
 		{
 			if (clear || m_Data == null) { m_Data = new DataView(table); m_Selected.Clear(); }
 			else m_Data.Table.Merge(table);
-			if (!string.IsNullOrEmpty(m_Grid.SortColumn) && m_Data.Table.Columns.Contains(m_Grid.SortColumn)) m_Data.Sort = m_Grid.SortColumn;
 			return Result.Success;
 		}
 

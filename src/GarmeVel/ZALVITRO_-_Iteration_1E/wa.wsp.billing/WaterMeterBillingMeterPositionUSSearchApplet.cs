@@ -627,7 +627,8 @@ namespace Welririx.MeterManagement.Water
                 result += ds.Select(oCollVw, oCollfilterByValue, ref dtSet);
             if (result.IsSuccess && dtSet != null && dtSet.Tables.Count > 0 && dtSet.Tables[0].Rows.Count > 0)
             {
-                iNoPos = Converter.CastToInt(dtSet.Tables[0].Rows[0][0]);
+                foreach (DataRow dtRow in dtSet.Tables[0].Rows)
+                    iNoPos = Math.Max(iNoPos, Converter.CastToInt(dtRow[0]));
             }
 
             return result;

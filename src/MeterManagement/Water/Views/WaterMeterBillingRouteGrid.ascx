@@ -6,7 +6,7 @@
 		<wx:TextTemplate ID="ttModifySequenceNumbers" runat="server" Text="Modify sequence numbers" Command="OnClickModifySeqNum" />
 		<wx:TextTemplate ID="ttTransferSelected" runat="server" Text="Transfer selected meter positions" Command="OnClickTrasferMeterPositions" />
 	</div>
-	<wx:Grid ID="gridMeterPositions" runat="server" KeyColumn="colRouteAddressesKey" SortColumn="colIndexNum" OnRowsDeleted="OnDeleteMeterPosition" OnRearrange="GridRearrangeClosed">
+	<wx:Grid ID="gridMeterPositions" runat="server" KeyColumn="colRouteAddressesKey" OnRowsDeleted="OnDeleteMeterPosition" OnRearrange="GridRearrangeClosed">
 		<wx:GridColumn ID="colRouteAddressesKey" runat="server" Header="Route Address Key" Hidden="true" />
 		<wx:GridColumn ID="colIndexNum" runat="server" Header="Index" OnClick="OnChangeMeterPosition" />
 		<wx:GridColumn ID="colSeqNumber" runat="server" Header="Sequence" />

@@ -762,6 +762,7 @@ namespace Welririx.MeterManagement.Water
                         result += DisplayMessage("DuplicateRouteId");
                         Welririx.Core.ServerApplication.LogEntry("DefaultSaveRule", result);
                         result = Result.Success;
+                        isScheduled = false;
                     }
                 }
             }
@@ -1627,7 +1628,7 @@ namespace Welririx.MeterManagement.Water
                     " LEFT OUTER JOIN ASSETMANAGEMENT.COMP HREG ON ( WM.HIGHREG = HREG.COMPKEY ) ) " +
                     " left join property.address addr on addr.addrkey =  RTA.ADDRKEY WHERE RTA.routekey = " + iRouteKey;
 
-                String strOrderBy = "Order By RTA.routekey asc";
+                String strOrderBy = "Order By RTA.indexno asc";
                 ds = new FreeFormPager(strSelect, strFrom, "", strOrderBy, CurrentUser.GetProvider());
             }
             return result;

@@ -583,7 +583,8 @@ namespace Welririx.MeterManagement.Water
 
 			if (rslt.IsSuccess && dset != null && dset.Tables.Count > 0 && dset.Tables[0].Rows.Count > 0)
 			{
-				iNoPos = Converter.CastToInt(dset.Tables[0].Rows[0][0]);
+				foreach (DataRow drow in dset.Tables[0].Rows)
+					iNoPos = Math.Max(iNoPos, Converter.CastToInt(drow[0]));
 			}
 
 			return rslt;

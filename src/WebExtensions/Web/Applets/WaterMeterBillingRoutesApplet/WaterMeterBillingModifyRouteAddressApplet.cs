@@ -115,7 +115,7 @@ namespace Welririx.MeterManagement.Water
 		
         result += cmp.LoadByKey();		
 			}
-    	else
+    	else if (cmp == null)
 			{
 				result += new Result(this, ResultCodesApplet.ComponentIsNullFromCompList, ResultSeverity.Error, "RouteAddress component is null in InitialLoad");
 			}

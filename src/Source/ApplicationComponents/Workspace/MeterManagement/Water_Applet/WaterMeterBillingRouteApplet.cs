@@ -293,7 +293,10 @@ namespace Welririx.MeterManagement.Water
                         else
                         {
                             r += route.CreateRoute();
-                            r += OnSaveRoute();
+                            if (r.IsSuccess)
+                            {
+                                r += OnSaveRoute();
+                            }
                         }
 
                         if (r.IsSuccess)
@@ -784,6 +787,8 @@ namespace Welririx.MeterManagement.Water
                 {
                     FreeFormPager ds = null;
                     r += this.GetAddressRouteDataSet(oRoute.RouteKey, out ds);
+                    if (!r.IsSuccess)
+                        return r;
 
                     ds.Columns.Add(new DataColumn("colRouteAddressesKey", typeof(int)));
                     ds.Columns.Add(new DataColumn("colIndexNum", typeof(int)));
@@ -863,15 +868,15 @@ namespace Welririx.MeterManagement.Water
             {
                 sSelect = "SELECT RTA.RTADDRKEY AS colRouteAddressesKey, RTA.INDEXNO AS colIndexNum, RTA.SEQNO AS colSeqNumber, RTA.ADDRKEY AS colAddressKey, RTA.POSITION as colPosition, RTA.FIELDCODE as colFieldCode, WM.UNITID as colMeter, RTA.COMMENTS as colComments, WM.COMPKEY as colWaterMeterKey, WM.LOWREG as colLowRegisterKey, WM.HIGHREG as colHighRegisterKey, LREG.UNITID as colLowRegister, HREG.UNITID as colHighRegister ";
                 string sFrom = "FROM (((metermanagement_water.rtaddr RTA left outer join assetmanagement_water.compwmtr WM ON (RTA.addrkey = WM.addrkey AND RTA.position = WM.position) ) LEFT OUTER JOIN ASSETMANAGEMENT.COMP LREG ON ( WM.LOWREG = LREG.COMPKEY ) ) LEFT OUTER JOIN ASSETMANAGEMENT.COMP HREG ON ( WM.HIGHREG = HREG.COMPKEY ) ) WHERE RTA.routekey = " + iRouteKey;
-                string sOrderBy = "Order By RTA.routekey asc";
+                string sOrderBy = "Order By RTA.indexno asc";
 
                 try
                 {
                     ds = new FreeFormPager(sSelect, sFrom, "", sOrderBy, this.CurrentUser.GetProvider());
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    r += new Result(this, ResultCodesApplet.LoadError, ResultSeverity.Severe, e.Message);
                 }
             }
 
