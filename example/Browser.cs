@@ -47,6 +47,8 @@ namespace Welririx.Example
 			if (words.Length == 0) return true;
 			string verb = words[0].ToLower();
 			string[] rest = words.Skip(1).ToArray();
+			int needed = verb == "cell" ? 3 : new[] { "open", "answer", "call", "node", "expand", "menu" }.Contains(verb) ? 1 : 0;
+			if (rest.Length < needed) { m_Out.WriteLine(verb + " needs more words (help lists them)"); return true; }
 			Window window = WebHost.ActiveWindow;
 			switch (verb)
 			{
@@ -82,9 +84,12 @@ namespace Welririx.Example
 				case "set":
 					string value = string.Join(" ", rest.Skip(1));
 					string onChange = null;
+					bool isChecked = false;
+					if (control is System.Web.UI.WebControls.CheckBox && !bool.TryParse(value, out isChecked)) { m_Out.WriteLine(control.ID + " takes true or false"); break; }
+					if (control is DropDownBox && !((DropDownBox)control).Items.Any(i => i.Value == value)) { m_Out.WriteLine(control.ID + " has no item " + value); break; }
 					if (control is EditBox) { ((EditBox)control).Text = value; onChange = ((EditBox)control).OnChange; }
-					else if (control is Welririx.UI.Web.Controls.CheckBox) { ((Welririx.UI.Web.Controls.CheckBox)control).Checked = bool.Parse(value); onChange = ((Welririx.UI.Web.Controls.CheckBox)control).OnChange; }
-					else if (control is Welririx.UI.Web.Controls.RadioButton) { Check((Welririx.UI.Web.Controls.RadioButton)control, window.View, bool.Parse(value)); onChange = ((Welririx.UI.Web.Controls.RadioButton)control).OnChange; }
+					else if (control is Welririx.UI.Web.Controls.CheckBox) { ((Welririx.UI.Web.Controls.CheckBox)control).Checked = isChecked; onChange = ((Welririx.UI.Web.Controls.CheckBox)control).OnChange; }
+					else if (control is Welririx.UI.Web.Controls.RadioButton) { Check((Welririx.UI.Web.Controls.RadioButton)control, window.View, isChecked); onChange = ((Welririx.UI.Web.Controls.RadioButton)control).OnChange; }
 					else if (control is DropDownBox) { ((DropDownBox)control).SelectedValue = value; onChange = ((DropDownBox)control).OnChange; }
 					if (!string.IsNullOrEmpty(onChange)) WebHost.Event(onChange);
 					break;
@@ -124,6 +129,7 @@ namespace Welririx.Example
 					WebHost.Event(column.OnClick, new object[] { new object[] { Parse(rest[1]) } });
 					break;
 				case "rearrange":
+					if (grid.State.Data == null) { m_Out.WriteLine(grid.ID + " has no rows"); break; }
 					DataTable table = grid.State.Data.Table;
 					string[] keys = rest.Skip(1).ToArray();
 					foreach (DataRow row in table.Rows)
@@ -250,7 +256,8 @@ namespace Welririx.Example
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
-				if (!line.StartsWith("#")) Console.WriteLine("> " + line);
+				if (line.StartsWith("#")) continue;
+				Console.WriteLine("> " + line);
 				if (!browser.Run(line)) break;
 			}
 			return 0;

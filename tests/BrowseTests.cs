@@ -24,6 +24,10 @@ namespace Welririx.Tests
 			Assert.Equal(new[] { "Create a Reading Cycle" }, Menu(tree, "Root"));
 			Assert.Equal(new[] { "Create a Reading Cycle", "Modify Reading Cycle", "Create a Reading Route", "Estimate Cycle", "Set Next Scheduled Date" }, Menu(tree, "Cycle_C2"));
 			Assert.Equal(new[] { "Estimate Route" }, Menu(tree, "Route_1"));
+
+			Run("open", "answer", "call", "expand", "cell trCycle 1");
+			Assert.Equal(5, Screen.ToString().Split('\n').Count(l => l.Contains(" needs more words")));
+			Assert.Single(WebHost.Windows);
 		}
 
 		private static string[] Menu(Tree tree, string nodeId)
