@@ -304,9 +304,9 @@ namespace Welririx.Core.Data
 		}
 	}
 
-	public enum ComparisonOperator { Equal, Equals = Equal, Like }
+	public enum ComparisonOperator { Equal, Like }
 
-	public enum OrderByDirection { Ascending, ASC = Ascending, Descending }
+	public enum OrderByDirection { Ascending, Descending }
 
 	/// <summary>An item of a DBOperativeCollection.</summary>
 	public abstract class DBOperative

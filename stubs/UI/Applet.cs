@@ -199,9 +199,7 @@ namespace Welririx.UI.Web
 
 		public Result SetControlValue(string id, object value) { return ControlValues.Set(FindControl(id), value); }
 
-		public object GetControlValContaining(string idPart) { return ControlValues.Get(WebHost.FindControl(this, idPart, true)); }
-
-		public object GetControlValueContaining(string idPart) { return GetControlValContaining(idPart); }
+		public object GetControlValueContaining(string idPart) { return ControlValues.Get(WebHost.FindControl(this, idPart, true)); }
 
 		public Result SetControlValueContaining(string idPart, object value)
 		{

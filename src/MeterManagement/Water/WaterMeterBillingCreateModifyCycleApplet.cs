@@ -192,7 +192,7 @@ namespace Welririx.MeterManagement.Water
 			
 			if (Cycle != null)
 			{
-				Cycle.UnitOfMeasure = Converter.CastToString(GetControlValContaining("ddUnitOfMeasure"));
+				Cycle.UnitOfMeasure = Converter.CastToString(GetControlValueContaining("ddUnitOfMeasure"));
 				
 				if(Task == WaterMeterBillingCycleTask.Create)
 				{

@@ -550,7 +550,7 @@ namespace Welririx.MeterManagement.Water
             DBOperativeCollection sortOperatives = new DBOperativeCollection();
 
             selectFields.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.RouteKey"));
-            whereOperatives.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.ReadingCycle.Code", ComparisonOperator.Equals, sCode));
+            whereOperatives.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.ReadingCycle.Code", ComparisonOperator.Equal, sCode));
             sortOperatives.Add(new IDOperativeByCommonID("MeterManagement.Water", "Route.RouteId", OrderByDirection.Ascending));
 
             CDBSchema cdbSchema = null;
@@ -871,7 +871,7 @@ namespace Welririx.MeterManagement.Water
         {
             Result result = Result.Success;
 
-            int iRefIndex = (int)GetControlValContaining("refIndexNumber");
+            int iRefIndex = (int)GetControlValueContaining("refIndexNumber");
             GridState.GridRowCollection iSelectedKeys = (GridState.GridRowCollection)this.GetStateValue(m_STATE_GridState);
 
             if (iSelectedKeys != null)

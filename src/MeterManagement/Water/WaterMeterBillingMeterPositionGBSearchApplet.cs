@@ -226,8 +226,8 @@ namespace Welririx.MeterManagement.Water
 			DBOperativeCollection dbocWhere = new DBOperativeCollection();
 			dbocOper.Add(new Core.Data.IDOperativeByCommonID("MeterManagement.Water", "RouteAddresses.RouteAddressesKey"));
 			dbocOper.Add(new Core.Data.IDOperativeByCommonID("MeterManagement.Water", "RouteAddresses.Route.RouteKey"));
-			dbocWhere.Add(new Core.Data.IDOperativeByCommonID("MeterManagement.Water", "RouteAddresses.Address.AddressKey", ComparisonOperator.Equals, iAddrKey));
-			dbocWhere.Add(new Core.Data.IDOperativeByCommonID("MeterManagement.Water", "RouteAddresses.Position", ComparisonOperator.Equals, iPos));
+			dbocWhere.Add(new Core.Data.IDOperativeByCommonID("MeterManagement.Water", "RouteAddresses.Address.AddressKey", ComparisonOperator.Equal, iAddrKey));
+			dbocWhere.Add(new Core.Data.IDOperativeByCommonID("MeterManagement.Water", "RouteAddresses.Position", ComparisonOperator.Equal, iPos));
 
             SchemaLoader sldr = new SchemaLoader(CurrentUser.GetProvider());
 			CDBSchema schm = null;
@@ -479,11 +479,11 @@ namespace Welririx.MeterManagement.Water
 					{
 						object objVal = GetControlValue(GetDecoratedName("ebArea"));
 						if (objVal != null && objVal.ToString().Length > 0)
-							where.Add(new Core.Data.IDOperativeByCommonID("Property", "Address.Area", ComparisonOperator.Equals, objVal.ToString()));
+							where.Add(new Core.Data.IDOperativeByCommonID("Property", "Address.Area", ComparisonOperator.Equal, objVal.ToString()));
 
 						objVal = GetControlValue(GetDecoratedName("ebSubDivisionCode"));
 						if (objVal != null && objVal.ToString().Length > 0)
-							where.Add(new Core.Data.IDOperativeByCommonID("Property", "Address.SubDivisionCode", ComparisonOperator.Equals, objVal.ToString()));
+							where.Add(new Core.Data.IDOperativeByCommonID("Property", "Address.SubDivisionCode", ComparisonOperator.Equal, objVal.ToString()));
 
                         DateTime now = ServerApplication.GetDateNow();
                         where.Add<Welririx.Property.IAddress>(x => x.ExpireDate == null || x.ExpireDate > now);
@@ -562,8 +562,8 @@ namespace Welririx.MeterManagement.Water
 			DBOperativeCollection attrs = new DBOperativeCollection();
 			DBOperativeCollection whrs = new DBOperativeCollection();
 			attrs.Add(new Core.Data.IDOperativeByCommonID("AssetManagement", "AssetLocation.Position"));
-			whrs.Add(new Core.Data.IDOperativeByCommonID("AssetManagement", "AssetLocation.Address.AddressKey", ComparisonOperator.Equals, iAddrKey));
-			whrs.Add(new Core.Data.IDOperativeByCommonID("AssetManagement", "AssetLocation.AssetType.AssetType", ComparisonOperator.Equals, 42));
+			whrs.Add(new Core.Data.IDOperativeByCommonID("AssetManagement", "AssetLocation.Address.AddressKey", ComparisonOperator.Equal, iAddrKey));
+			whrs.Add(new Core.Data.IDOperativeByCommonID("AssetManagement", "AssetLocation.AssetType.AssetType", ComparisonOperator.Equal, 42));
 
             SchemaLoader sldr = new SchemaLoader(CurrentUser.GetProvider());
 			CDBSchema schm = null;

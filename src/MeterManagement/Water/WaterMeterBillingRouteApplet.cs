@@ -1091,7 +1091,7 @@ namespace Welririx.MeterManagement.Water
             //
             // Get refindexno
             //
-            Int32 refIndexNumber = (Int32)base.GetControlValContaining("refIndexNumber");
+            Int32 refIndexNumber = (Int32)base.GetControlValueContaining("refIndexNumber");
 
             //
             //Get Selected rows from StateValue
@@ -1137,7 +1137,7 @@ namespace Welririx.MeterManagement.Water
             IRouteAddressesCollection belowRowsRouteAddrCollection = Welririx.Core.ServerApplication.NewComponent<IRouteAddressesCollection>();
 
             DBOperativeCollection col = new DBOperativeCollection();
-            col.Add(new IDOperativeByCommonID(oRoute.TablesProductFamily, "RouteAddresses.IndexNumber", OrderByDirection.ASC));
+            col.Add(new IDOperativeByCommonID(oRoute.TablesProductFamily, "RouteAddresses.IndexNumber", OrderByDirection.Ascending));
 
             List<int> selectedRows = new List<int>();
 
@@ -1200,7 +1200,7 @@ namespace Welririx.MeterManagement.Water
             IRouteAddressesCollection belowRowsRouteAddrCollection = Welririx.Core.ServerApplication.NewComponent<IRouteAddressesCollection>();
 
             DBOperativeCollection col = new DBOperativeCollection();
-            col.Add(new IDOperativeByCommonID(oRoute.TablesProductFamily, "RouteAddresses.IndexNumber", OrderByDirection.ASC));
+            col.Add(new IDOperativeByCommonID(oRoute.TablesProductFamily, "RouteAddresses.IndexNumber", OrderByDirection.Ascending));
 
             List<int> selectedRows = new List<int>();
 
