@@ -221,7 +221,7 @@ namespace Welririx.MeterManagement.Water
                     Welririx.Core.ServerApplication.LogEntry("DefaultSaveRule", Result);
                     Result = Welririx.Core.Result.Success;
                 }
-                else if (Result.Code == 2018) // Record Modified error
+                else if (Result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad) // Record Modified error
                 {
                     DisplayMessage("RecordModified");
                     Welririx.Core.ServerApplication.LogEntry("DefaultSaveRule", Result);

@@ -784,7 +784,7 @@ namespace Welririx.MeterManagement.Water
                     }
                 }
             }
-            if (result.Code == 2018) // Concurrent update
+            if (result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad) // Concurrent update
             {
                 result += DisplayMessage("RecordModified");
                 Welririx.Core.ServerApplication.LogEntry("DefaultSaveRule", result);
@@ -1080,7 +1080,7 @@ namespace Welririx.MeterManagement.Water
                     "RouteAddressCollection component is null in SaveIndices");
             }
 
-            if (result.Code == 2018) // Concurrent update
+            if (result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad) // Concurrent update
             {
                 result += DisplayMessage("RecordModified");
                 Welririx.Core.ServerApplication.LogEntry("SaveGridIndices", result);
@@ -1112,7 +1112,7 @@ namespace Welririx.MeterManagement.Water
                                 result += this.SetControlAttribute(GetDecoratedName("cbIsScheduled"), "checked", false);
                             }
                         }
-                        if (result.Code == 2018) // Concurrent update
+                        if (result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad) // Concurrent update
                         {
                             result += DisplayMessage("RecordModified");
                             Welririx.Core.ServerApplication.LogEntry("DefaultSaveRule", result);
@@ -1186,7 +1186,7 @@ namespace Welririx.MeterManagement.Water
                 result += LoadMeterPositionsGrid();
             }
 
-            else if (result.Code == 2018) // Concurrent update
+            else if (result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad) // Concurrent update
             {
                 DisplayMessage("RecordModified");
                 Welririx.Core.ServerApplication.LogEntry("OnDeleteMeterPosition", result);
@@ -1732,7 +1732,7 @@ namespace Welririx.MeterManagement.Water
                     "RouteAddressCollection component is null in SaveIndices");
             }
 
-            if (result.Code == 2018) // Concurrent update
+            if (result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad) // Concurrent update
             {
                 result += DisplayMessage("RecordModified");
                 Welririx.Core.ServerApplication.LogEntry("SaveGridIndices", result);

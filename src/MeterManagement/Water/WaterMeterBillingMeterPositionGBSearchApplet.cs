@@ -381,7 +381,7 @@ namespace Welririx.MeterManagement.Water
 				}	
 			}
 
-			if (rslt.Code == 2018)
+			if (rslt.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad)
 			{ //just inform the user but it still continues
 				DisplayMessage("RecordModified");
 				ServerApplication.LogEntry("AddUpdateRouteAddress", rslt);

@@ -368,7 +368,7 @@ namespace Welririx.MeterManagement.Water
                 }
             }
 
-            if (result.Code == 2018)
+            if (result.Code == (long)Result.CollectionCodes.CollectionChangedSinceLoad)
             {
                 DisplayMessage("RecordModified");
                 ServerApplication.LogEntry("AddUpdateRouteAddress", result);

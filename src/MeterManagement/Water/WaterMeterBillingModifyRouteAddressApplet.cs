@@ -53,7 +53,7 @@ namespace Welririx.MeterManagement.Water
 		private const string m_ADDVIEWCOMMENTSLabel = "lblAddViewComments";
 		#endregion
 
-		private const long m_RecordNotCurrentCode = 2018;
+		private const long m_RecordNotCurrentCode = (long)Result.CollectionCodes.CollectionChangedSinceLoad;
 
 		
 		protected override string PageUrl

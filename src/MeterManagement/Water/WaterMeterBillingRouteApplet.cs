@@ -339,7 +339,7 @@ namespace Welririx.MeterManagement.Water
         public Result OnTextChanged()
         {
             Result r = Result.Success;
-            if (CurrentUser.HasAccess(47365))
+            if (CurrentUser.HasAccess((int)WaterMeterBillingViews.ModifyAccess))
             {
                 r += this.Page.AddCommand(new CmdSetInternalButtonDisabled("navBar", "nbSave", false));
             }
