@@ -193,7 +193,7 @@ namespace Welririx.MeterManagement.Water
 			Result = base.InitialLoad();
 			if(!Result.IsSuccess)
 			{
-				Result += new Result((object) this,
+				Result += new Result(this,
 					ResultCodesApplet.FAILOperation,
 					ResultSeverity.Error,
 					@"Initial Load failed.");
@@ -228,7 +228,7 @@ namespace Welririx.MeterManagement.Water
 			
 			if(!Result.IsSuccess)
 			{
-				Result += new Result((object) this,
+				Result += new Result(this,
 					ResultCodesApplet.FAILOperation,
 					ResultSeverity.Error,
 					@"Set Control Value failed.");
@@ -278,7 +278,7 @@ namespace Welririx.MeterManagement.Water
 			
 				if(!Result.IsSuccess)
 				{
-					Result += new Result((object) this,
+					Result += new Result(this,
 						ResultCodesApplet.FAILOperation,
 						ResultSeverity.Error,
 						@"SetSeqNoEqualToIndexNo failed.");
@@ -342,7 +342,7 @@ namespace Welririx.MeterManagement.Water
 			
 				if(!Result.IsSuccess)
 				{
-					Result += new Result((object) this,
+					Result += new Result(this,
 						ResultCodesApplet.FAILOperation,
 						ResultSeverity.Error,
 						@"IncrementSeqNo failed.");
@@ -412,7 +412,7 @@ namespace Welririx.MeterManagement.Water
 			
 				if(!Result.IsSuccess)
 				{
-					Result += new Result((object) this,
+					Result += new Result(this,
 						ResultCodesApplet.FAILOperation,
 						ResultSeverity.Error,
 						@"Resequence failed.");
@@ -470,7 +470,7 @@ namespace Welririx.MeterManagement.Water
 			
 			if(!Result.IsSuccess)
 			{
-				Result += new Result((object) this,
+				Result += new Result(this,
 					ResultCodesApplet.FAILOperation,
 					ResultSeverity.Error,
 					@"Display Message failed.");
@@ -490,7 +490,7 @@ namespace Welririx.MeterManagement.Water
 		{
 			Result Result = Result.Success;
 			IRouteAddresses rtaddress = CompList.GetByID(m_ModifySeqNumberRA) as IRouteAddresses;
-			rtaddress.Route.RouteKey = (int) Converter.CastToInt(GetStateValue(m_sRouteKey));
+			rtaddress.Route.RouteKey = Converter.CastToInt(GetStateValue(m_sRouteKey));
 			int iMin = 0;
 			int iMax = 0;
 
@@ -517,7 +517,7 @@ namespace Welririx.MeterManagement.Water
 			Result = SetControlValue(p_ControlID, 0);
 			if(!Result.IsSuccess)
 			{
-				Result += new Result((object) this,
+				Result += new Result(this,
 					ResultCodesApplet.FAILOperation,
 					ResultSeverity.Error,
 					@"Set Control value to zero failed.");

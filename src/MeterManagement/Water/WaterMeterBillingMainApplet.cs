@@ -71,11 +71,11 @@ namespace Welririx.MeterManagement.Water
         #region Result Codes
         public struct ResultCodesApplet
         {
-            public static long ComponentIsNullFromCompList = (long) 0;
-            public static long LoadError = (long) 1;
-            public static long ObjectIsNull = (long) 2;
-            public static long ComponentIsNull = (long) 3;
-            public static long FailedOperation = (long) 4;
+            public static long ComponentIsNullFromCompList = 0;
+            public static long LoadError = 1;
+            public static long ObjectIsNull = 2;
+            public static long ComponentIsNull = 3;
+            public static long FailedOperation = 4;
         }
         #endregion
 
@@ -190,7 +190,7 @@ namespace Welririx.MeterManagement.Water
                 {
                     routeCollection.SetOrderBy(RouteIdPropertyName, OrderByDirection.Ascending);
                     routeCollection.MaxCollectionRecords = 0;
-                    result += ((IReadOnlyComponent)routeCollection).Load();
+                    result += routeCollection.Load();
                     if (result.IsSuccess)
                     {
                         result += SwapView("uccRoute", this.PagePath + "/WaterMeterBillingMainRoute.ascx");
@@ -211,7 +211,7 @@ namespace Welririx.MeterManagement.Water
                     if (route != null)
                     {
                         route.RouteKey = iRouteKey;
-                        result += ((IComponent)route).LoadByKey();
+                        result += route.LoadByKey();
                     }
                     else
                     {
@@ -434,7 +434,7 @@ namespace Welririx.MeterManagement.Water
                 if (route != null)
                 {
                     route.RouteKey = Converter.CastToInt(sRouteKey);
-                    result += ((IComponent)route).LoadByKey();
+                    result += route.LoadByKey();
                     if (result.IsSuccess)
                     {
                         result += this.CallChildApplet("Welririx.MeterManagement.Water.UsageEstimateApplet", null, route.ReadingCycle.Code, sRouteKey);
@@ -590,7 +590,7 @@ namespace Welririx.MeterManagement.Water
                     result += route.Clear();
 
                     route.RouteKey = Converter.CastToInt(row[0]);
-                    result += ((IComponent)route).LoadByKey();
+                    result += route.LoadByKey();
                     if (!result.IsSuccess) break;
                     String sRouteId = route.RouteId;
                     int isRouteKey = route.RouteKey;
@@ -1036,7 +1036,7 @@ namespace Welririx.MeterManagement.Water
                     if (routeAddresses != null)
                     {
                         routeAddresses.RouteAddressesKey = iRouteAddressKey;
-                        result += ((IComponent)routeAddresses).LoadByKey();
+                        result += routeAddresses.LoadByKey();
                         if (result.IsSuccess)
                         {
                             routeAddresses.IndexNumber = iReArrangeOrder;
@@ -1173,7 +1173,7 @@ namespace Welririx.MeterManagement.Water
                 result += routeAddr.Clear();
 
                 routeAddr.RouteAddressesKey = key;
-                result += ((IComponent)routeAddr).LoadByKey();
+                result += routeAddr.LoadByKey();
 
                 if (result.IsSuccess && !result.IsNoDataFound)
                 {
@@ -1504,7 +1504,7 @@ namespace Welririx.MeterManagement.Water
         public void MeterRouteDelegate(object o, PagerEventArgs args)
         {
             Result result = Result.Success;
-            System.Data.DataTable dtResult = ((DataTablePager)((FreeFormPager)o)).DataTable;
+            System.Data.DataTable dtResult = ((FreeFormPager)o).DataTable;
             if (!dtResult.Columns.Contains("colAddress"))
             {
                 dtResult.Columns.Add(new DataColumn("colAddress", typeof(string)));
@@ -1538,7 +1538,7 @@ namespace Welririx.MeterManagement.Water
                 }
             }
             dtResult.AcceptChanges();
-            ((DataTablePager)((FreeFormPager)o)).SetClean();
+            ((FreeFormPager)o).SetClean();
         }
         #region Load Meter Positions 
 
@@ -1701,7 +1701,7 @@ namespace Welririx.MeterManagement.Water
                         if (routeAddr != null)
                         {
                             routeAddr.RouteAddressesKey = iRouteAddressKey;
-                            result += ((IComponent)routeAddr).LoadByKey();
+                            result += routeAddr.LoadByKey();
                             if (result.IsSuccess)
                             {
                                 routeAddr.IndexNumber = iIndex;
@@ -1767,7 +1767,7 @@ namespace Welririx.MeterManagement.Water
             if (route != null)
             {
                 route.RouteId = p_objRoute.RouteId;
-                result = (route as IComponent).LoadByID();
+                result = route.LoadByID();
                 if (result.IsSuccess)
                 {
                     if (!result.IsNoDataFound) // There is a duplicate key value

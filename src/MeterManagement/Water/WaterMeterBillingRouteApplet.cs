@@ -728,7 +728,7 @@ namespace Welririx.MeterManagement.Water
             Result r = Result.Success;
 
 
-            DataTable resultDT = ((DataTablePager)((FreeFormPager)o)).DataTable;
+            DataTable resultDT = ((FreeFormPager)o).DataTable;
             Welririx.Property.IAddress oAddr = (Welririx.Property.IAddress)this.NewComponent("Welririx.Property.Address", this.CurrentUser);
             if (oAddr == null)
             {
@@ -765,7 +765,7 @@ namespace Welririx.MeterManagement.Water
                 }
             }
 
-            ((DataTablePager)((FreeFormPager)o)).SetClean();
+            ((FreeFormPager)o).SetClean();
 
         }
 
