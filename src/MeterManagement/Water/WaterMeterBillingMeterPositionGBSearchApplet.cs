@@ -267,45 +267,45 @@ namespace Welririx.MeterManagement.Water
 
 				if (GetStateValue(m_STATE_AL_Position) != null)
 				{
-					ArrayList alAddrKey = (ArrayList)GetStateValue(m_STATE_AL_Position);
-					alAddrKey.Add(iPos);
-					SaveStateValue(m_STATE_AL_Position, alAddrKey);
+					ArrayList alPosition = (ArrayList)GetStateValue(m_STATE_AL_Position);
+					alPosition.Add(iPos);
+					SaveStateValue(m_STATE_AL_Position, alPosition);
 				}
 				else
 				{
-					ArrayList alAddrKey = new ArrayList();
-					alAddrKey.Add(iPos);
-					SaveStateValue(m_STATE_AL_Position, alAddrKey);
+					ArrayList alPosition = new ArrayList();
+					alPosition.Add(iPos);
+					SaveStateValue(m_STATE_AL_Position, alPosition);
 				}
 
 				if (iRAKey > 0)
 				{
 					if (GetStateValue(m_STATE_AL_ExistRouteAddrKey) != null)
 					{
-						ArrayList alAddrKey = (ArrayList)GetStateValue(m_STATE_AL_ExistRouteAddrKey);
-						alAddrKey.Add(iRAKey);
-						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alAddrKey);
+						ArrayList alExistRouteAddrKey = (ArrayList)GetStateValue(m_STATE_AL_ExistRouteAddrKey);
+						alExistRouteAddrKey.Add(iRAKey);
+						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alExistRouteAddrKey);
 					}
 					else
 					{
-						ArrayList alAddrKey = new ArrayList();
-						alAddrKey.Add(iRAKey);
-						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alAddrKey);
+						ArrayList alExistRouteAddrKey = new ArrayList();
+						alExistRouteAddrKey.Add(iRAKey);
+						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alExistRouteAddrKey);
 					}
 				}
 				else
 				{
 					if (GetStateValue(m_STATE_AL_ExistRouteAddrKey) != null)
 					{
-						ArrayList alAddrKey = (ArrayList)GetStateValue(m_STATE_AL_ExistRouteAddrKey);
-						alAddrKey.Add(0);
-						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alAddrKey);
+						ArrayList alExistRouteAddrKey = (ArrayList)GetStateValue(m_STATE_AL_ExistRouteAddrKey);
+						alExistRouteAddrKey.Add(0);
+						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alExistRouteAddrKey);
 					}
 					else
 					{
-						ArrayList alAddrKey = new ArrayList();
-						alAddrKey.Add(0);
-						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alAddrKey);
+						ArrayList alExistRouteAddrKey = new ArrayList();
+						alExistRouteAddrKey.Add(0);
+						SaveStateValue(m_STATE_AL_ExistRouteAddrKey, alExistRouteAddrKey);
 					}
 				}
 			}
@@ -342,15 +342,15 @@ namespace Welririx.MeterManagement.Water
 						iRA.FieldCode.Code = iOldRA.FieldCode.Code;
 					}
 
-					int iMaxYear = NullDefault.IntDefault;
+					int iMaxIndex = NullDefault.IntDefault;
 					int iMaxSeq = NullDefault.IntDefault;
-					rslt += iRA.GetMaxIndexNo(ref iMaxYear);
+					rslt += iRA.GetMaxIndexNo(ref iMaxIndex);
 					if (rslt.IsSuccess)
 						rslt += iRA.GetMaxSequenceNumber(ref iMaxSeq);
 
 					if (rslt.IsSuccess)
 					{
-						iRA.IndexNumber = (iMaxYear + 1);
+						iRA.IndexNumber = (iMaxIndex + 1);
 						iRA.SequenceNumber = (iMaxSeq + 1);
 
 						if (iOldRA != null)
@@ -365,15 +365,15 @@ namespace Welririx.MeterManagement.Water
 				}
 				else if (raTask == WaterMeterBillingRouteAddressTask.Add)
 				{
-					int iMaxYear = NullDefault.IntDefault;
+					int iMaxIndex = NullDefault.IntDefault;
 					int iMaxSeq = NullDefault.IntDefault;
-					rslt += iRA.GetMaxIndexNo(ref iMaxYear);
+					rslt += iRA.GetMaxIndexNo(ref iMaxIndex);
 					if (rslt.IsSuccess)
 						rslt += iRA.GetMaxSequenceNumber(ref iMaxSeq);
 
 					if (rslt.IsSuccess)
 					{
-						iRA.IndexNumber = (iMaxYear + 1);
+						iRA.IndexNumber = (iMaxIndex + 1);
 						iRA.SequenceNumber = (iMaxSeq + 1);
 
 						rslt += iRA.AddRouteAddress();

@@ -236,7 +236,6 @@ namespace Welririx.MeterManagement.Water
             if (result.IsSuccess && dtSet != null && dtSet.Tables.Count > 0 && dtSet.Tables[0].Rows.Count > 0)
             {
                 iRtAddrKey = Converter.CastToInt(dtSet.Tables[0].Rows[0][0]);
-                Converter.CastToInt(dtSet.Tables[0].Rows[0][1]);
             }
             if (result.IsSuccess)
             {
@@ -495,24 +494,24 @@ namespace Welririx.MeterManagement.Water
 
                     if (oCollfilterByValue != null)
                     {
-                        object objArea = GetControlValue(GetDecoratedName("ebArea"));
-                        if (objArea != null && objArea.ToString().Length > 0)
+                        object objValue = GetControlValue(GetDecoratedName("ebArea"));
+                        if (objValue != null && objValue.ToString().Length > 0)
                         {
                             oCollfilterByValue.Add(new IDOperativeByCommonID("Property", "Address.Area",
-                                                               ComparisonOperator.Equal, objArea.ToString()));
+                                                               ComparisonOperator.Equal, objValue.ToString()));
                         }
 
-                        objArea = GetControlValue(GetDecoratedName("ebSubDivisionCode"));
-                        if (objArea != null && objArea.ToString().Length > 0)
+                        objValue = GetControlValue(GetDecoratedName("ebSubDivisionCode"));
+                        if (objValue != null && objValue.ToString().Length > 0)
                         {
                             oCollfilterByValue.Add(new IDOperativeByCommonID("Property", "Address.SubDivisionCode",
-                                                               ComparisonOperator.Equal, objArea.ToString()));
+                                                               ComparisonOperator.Equal, objValue.ToString()));
                         }
 
-                        objArea = GetControlValue(GetDecoratedName("ddLoadStreetNo"));
-                        if (objArea != null)
+                        objValue = GetControlValue(GetDecoratedName("ddLoadStreetNo"));
+                        if (objValue != null)
                         {
-                            string sAddrLoad = objArea.ToString();
+                            string sAddrLoad = objValue.ToString();
                             switch (ServerApplication.SysConfig.Culture.Name.ToLower())
                             {
                                 case "en-au":
@@ -569,14 +568,14 @@ namespace Welririx.MeterManagement.Water
                         string sAddr = NullDefault.StringDefault;
                         if (result.IsSuccess)
                             result += iAddr.AsString(ref sAddr);
-                        int iNoPost = 0;
+                        int iNoPos = 0;
                         if (result.IsSuccess)
-                            result += GetNoOfMeterPositions(iAddr.AddressKey, out iNoPost);
+                            result += GetNoOfMeterPositions(iAddr.AddressKey, out iNoPos);
                         if (result.IsSuccess)
                         {
-                            if (iNoPost == 0)
-                                iNoPost = 1;
-                            for(int i = iNoPost; i >= 1; i--)
+                            if (iNoPos == 0)
+                                iNoPos = 1;
+                            for(int i = iNoPos; i >= 1; i--)
                                 dtAddrs.Rows.Add(Converter.CastToString(iAddr.AddressKey) + "-" + Converter.CastToString(i), iAddr.AddressKey, sAddr, i, iAddr.Area.Code, iAddr.SubDivisionCode.Code);
                         }
                     }
