@@ -150,8 +150,7 @@ namespace Welririx.MeterManagement.Water
             if (result.IsSuccess)
             {
                 
-                Object objValue = this.GetStateValue(m_STATE_ReIndex);
-                string sReIndex = Welririx.Core.Converter.CastToString(objValue) ;
+                string sReIndex = Welririx.Core.Converter.CastToString(this.GetStateValue(m_STATE_ReIndex));
                 if( sReIndex != "REINDEX" )
                 {
                     result += AddContextMenu(m_RootNodeID);
@@ -174,7 +173,7 @@ namespace Welririx.MeterManagement.Water
             TreeSelectionState tss = GetControlValue(CycleTreeId) as TreeSelectionState;
             if (tss != null)
             {
-                String sActionNodeID = tss.ActionNodeId; ;
+                String sActionNodeID = tss.ActionNodeId;
 
                 IRouteCollection routeCollection = CompList.GetByID(m_RouteCollection) as IRouteCollection;
                 if (routeCollection != null)
@@ -494,11 +493,11 @@ namespace Welririx.MeterManagement.Water
         {
             Result result = Result.Success;
 
-            IReadingCycleCollection ReadingCycleCollection = CompList.GetByID(m_CycleCollection) as IReadingCycleCollection;
-            if (ReadingCycleCollection != null)
+            IReadingCycleCollection readingCycleCollection = CompList.GetByID(m_CycleCollection) as IReadingCycleCollection;
+            if (readingCycleCollection != null)
             {
-                ReadingCycleCollection.MaxCollectionRecords = 0;
-                result += ReadingCycleCollection.Load();
+                readingCycleCollection.MaxCollectionRecords = 0;
+                result += readingCycleCollection.Load();
             }
             else
             {
@@ -510,7 +509,7 @@ namespace Welririx.MeterManagement.Water
             }
             if (result.IsSuccess) // loop through the cycles
             {
-                foreach (IReadingCycle item in ReadingCycleCollection)
+                foreach (IReadingCycle item in readingCycleCollection)
                 {
                     result += item.Load();
                     if (!result.IsSuccess) break;
@@ -593,8 +592,7 @@ namespace Welririx.MeterManagement.Water
                     result += route.LoadByKey();
                     if (!result.IsSuccess) break;
                     String sRouteId = route.RouteId;
-                    int isRouteKey = route.RouteKey;
-                    String sNodeId = m_RouteNodeIDPrefix + isRouteKey;
+                    String sNodeId = m_RouteNodeIDPrefix + route.RouteKey;
                     TreeNodeWeb newNode = new TreeNodeWeb(sNodeId, sRouteId);
                     newNode.MightHaveChildren = false;
                     newNode.IconUrl = "none";
@@ -741,7 +739,7 @@ namespace Welririx.MeterManagement.Water
                                 TreeSelectionState tss = GetControlValue(CycleTreeId) as TreeSelectionState;
                                 if (tss != null)
                                 {
-                                    String sActionNodeID = tss.ActionNodeId; ;
+                                    String sActionNodeID = tss.ActionNodeId;
                                     result += Page.AddCommand(new CmdTreeSetNodeText(CycleTreeId, sActionNodeID, oRoute.RouteId));
                                 }
                             }
@@ -872,18 +870,18 @@ namespace Welririx.MeterManagement.Water
             Result result = Result.Success;
 
             int iRefIndex = (int)GetControlValueContaining("refIndexNumber");
-            GridState.GridRowCollection iSelectedKeys = (GridState.GridRowCollection)this.GetStateValue(m_STATE_GridState);
+            GridState.GridRowCollection selectedRows = (GridState.GridRowCollection)this.GetStateValue(m_STATE_GridState);
 
-            if (iSelectedKeys != null)
+            if (selectedRows != null)
             {
                 bool isMoveUp = (bool)GetControlValueContaining("rbAbove");
                 if (isMoveUp)
                 {
-                    result += MoveIndexUp(iSelectedKeys, iRefIndex);
+                    result += MoveIndexUp(selectedRows, iRefIndex);
                 }
                 else
                 {
-                    result += MoveIndexDown(iSelectedKeys, iRefIndex);
+                    result += MoveIndexDown(selectedRows, iRefIndex);
                 }
             }
             if (result.IsSuccess)
@@ -913,40 +911,40 @@ namespace Welririx.MeterManagement.Water
             DBOperativeCollection sortOperatives = new DBOperativeCollection();
             sortOperatives.Add(new IDOperativeByCommonID(route.TablesProductFamily, "RouteAddresses.IndexNumber", OrderByDirection.Ascending));
 
-            List<int> SelectedKeys = new List<int>();
+            List<int> selectedKeys = new List<int>();
             foreach (GridState.GridRow gsRow in gsMeterPos)
             {
-                SelectedKeys.Add(Converter.CastToInt(gsRow.Cells["colRouteAddressesKey"].Value));
+                selectedKeys.Add(Converter.CastToInt(gsRow.Cells["colRouteAddressesKey"].Value));
             }
 
-            result += routeAddressUp.LoadRouteAddressAbove(refIndexNumber, route.RouteKey, sortOperatives, SelectedKeys);
+            result += routeAddressUp.LoadRouteAddressAbove(refIndexNumber, route.RouteKey, sortOperatives, selectedKeys);
             foreach (IRouteAddresses r in routeAddressUp)
             {
                 dtResult.Rows.Add(r.RouteAddressesKey, r.IndexNumber);
             }
 
-            result += routeAddressSelected.LoadRouteAddress(SelectedKeys, route.RouteKey, sortOperatives);
+            result += routeAddressSelected.LoadRouteAddress(selectedKeys, route.RouteKey, sortOperatives);
             foreach (IRouteAddresses r in routeAddressSelected)
             {
                 dtResult.Rows.Add(r.RouteAddressesKey, r.IndexNumber);
             }
 
-            result += routeAddressDown.LoadRouteAddressBelow(refIndexNumber - 1, route.RouteKey, sortOperatives, SelectedKeys);
+            result += routeAddressDown.LoadRouteAddressBelow(refIndexNumber - 1, route.RouteKey, sortOperatives, selectedKeys);
             foreach (IRouteAddresses r in routeAddressDown)
             {
                 dtResult.Rows.Add(r.RouteAddressesKey, r.IndexNumber);
             }
 
-            List<IGrouping<object, DataRow>> result1 = dtResult.AsEnumerable()
+            List<IGrouping<object, DataRow>> duplicates = dtResult.AsEnumerable()
                 .GroupBy(r => r["gcIndexKey"])
                 .Where(gr => gr.Count() > 1)
                 .OrderBy(r => r.Key)
                 .ToList();
-            if (result1.Count > NullDefault.IntDefault)
+            if (duplicates.Count > NullDefault.IntDefault)
             {
                 result += OpenMessageBox(string.Format
                     ("More than one duplicate Index value found: {0}. Rows cannot be rearranged.",
-                    string.Join(", ", result1.Select(dupl => dupl.Key))));
+                    string.Join(", ", duplicates.Select(dupl => dupl.Key))));
                 result += new Result(this, ResultCodesApplet.FailedOperation, ResultSeverity.Critical, "Failed to ReIndex");
             }
             else
@@ -975,40 +973,40 @@ namespace Welririx.MeterManagement.Water
             DBOperativeCollection sortOperatives = new DBOperativeCollection();
             sortOperatives.Add(new IDOperativeByCommonID(route.TablesProductFamily, "RouteAddresses.IndexNumber", OrderByDirection.Ascending));
 
-            List<int> SelectedKeys = new List<int>();
+            List<int> selectedKeys = new List<int>();
             foreach (GridState.GridRow gsRow in gsMeterPos)
             {
-                SelectedKeys.Add(Converter.CastToInt(gsRow.Cells["colRouteAddressesKey"].Value));
+                selectedKeys.Add(Converter.CastToInt(gsRow.Cells["colRouteAddressesKey"].Value));
             }
 
-            result += routeAddressUp.LoadRouteAddressAbove(refIndexNumber + 1, route.RouteKey, sortOperatives, SelectedKeys);
+            result += routeAddressUp.LoadRouteAddressAbove(refIndexNumber + 1, route.RouteKey, sortOperatives, selectedKeys);
             foreach (IRouteAddresses r in routeAddressUp)
             {
                 dtResult.Rows.Add(r.RouteAddressesKey, r.IndexNumber);
             }
 
-            result += routeAddressSelected.LoadRouteAddress(SelectedKeys, route.RouteKey, sortOperatives);
+            result += routeAddressSelected.LoadRouteAddress(selectedKeys, route.RouteKey, sortOperatives);
             foreach (IRouteAddresses r in routeAddressSelected)
             {
                 dtResult.Rows.Add(r.RouteAddressesKey, r.IndexNumber);
             }
 
-            result += routeAddressDown.LoadRouteAddressBelow(refIndexNumber, route.RouteKey, sortOperatives, SelectedKeys);
+            result += routeAddressDown.LoadRouteAddressBelow(refIndexNumber, route.RouteKey, sortOperatives, selectedKeys);
             foreach (IRouteAddresses r in routeAddressDown)
             {
                 dtResult.Rows.Add(r.RouteAddressesKey, r.IndexNumber);
             }
 
-            List<IGrouping<object, DataRow>> result1 = dtResult.AsEnumerable()
+            List<IGrouping<object, DataRow>> duplicates = dtResult.AsEnumerable()
                 .GroupBy(r => r["gcIndexKey"])
                 .Where(gr => gr.Count() > 1)
                 .OrderBy(r => r.Key)
                 .ToList();
-            if (result1.Count > NullDefault.IntDefault)
+            if (duplicates.Count > NullDefault.IntDefault)
             {
                 result += OpenMessageBox(string.Format
                     ("More than one duplicate Index value found: {0}. Rows cannot be rearranged.",
-                    string.Join(", ", result1.Select(dupl => dupl.Key))));
+                    string.Join(", ", duplicates.Select(dupl => dupl.Key))));
                 result += new Result(this, ResultCodesApplet.FailedOperation, ResultSeverity.Critical, "Failed to ReIndex");
             }
             else
@@ -1051,16 +1049,16 @@ namespace Welririx.MeterManagement.Water
                             "RouteAddress component is null in SaveIndices");
                     }
                 }
-                List<IGrouping<object, DataRow>> result1 = assembledData.AsEnumerable()
+                List<IGrouping<object, DataRow>> duplicates = assembledData.AsEnumerable()
                         .GroupBy(r => r["gcIndexKey"])
                         .Where(gr => gr.Count() > 1)
                         .OrderBy(r => r.Key)
                         .ToList();
-                if (result1.Count > NullDefault.IntDefault)
+                if (duplicates.Count > NullDefault.IntDefault)
                 {
                     result += OpenMessageBox(string.Format
                         ("More than one duplicate Index value found: {0}. Rows cannot be rearranged.",
-                        string.Join(", ", result1.Select(dupl => dupl.Key))));
+                        string.Join(", ", duplicates.Select(dupl => dupl.Key))));
                     result += new Result(this, ResultCodesApplet.FailedOperation, ResultSeverity.Critical,
                         "Failed to ReIndex");
                 }
@@ -1415,22 +1413,22 @@ namespace Welririx.MeterManagement.Water
         {
             Result result = Result.Success;
             bool blnTempOutForActivity = Welririx.Core.Business.NullDefault.BoolDefault;
-            IWaterMeterCollection iWaterMeterCollection = NewComponent("Welririx.AssetManagement.Water.WaterMeterCollection", CurrentUser) as IWaterMeterCollection;
+            IWaterMeterCollection waterMeterCollection = NewComponent("Welririx.AssetManagement.Water.WaterMeterCollection", CurrentUser) as IWaterMeterCollection;
 
-            if (iWaterMeterCollection != null)
+            if (waterMeterCollection != null)
             {
                 foreach (GridState.GridRow gr in p_gsMeterPositions.SelectedRows)
                 {
-                    iWaterMeterCollection.Clear();
+                    waterMeterCollection.Clear();
                     int iAddressKey = Converter.CastToInt(gr.Cells["colAddressKey"].Value);
                     int iPosition = Converter.CastToInt(gr.Cells["colPosition"].Value);
                     p_alRouteAddressesKey.Add(gr.Cells["colRouteAddressesKey"].Value);
-                    result += iWaterMeterCollection.LoadWaterMeters(iAddressKey, iPosition);
-                    if (result.IsSuccess && iWaterMeterCollection.Count > 0)
+                    result += waterMeterCollection.LoadWaterMeters(iAddressKey, iPosition);
+                    if (result.IsSuccess && waterMeterCollection.Count > 0)
                     {
-                        foreach (IWaterMeter iWaterMeter in iWaterMeterCollection)
+                        foreach (IWaterMeter waterMeter in waterMeterCollection)
                         {                            
-                            if (iWaterMeter.IsOutForActivity)
+                            if (waterMeter.IsOutForActivity)
                             {
                                 blnTempOutForActivity = true;
                                 if (!p_alRouteAddressesKey.Contains(gr.Cells["colRouteAddressesKey"].Value))
@@ -1606,10 +1604,10 @@ namespace Welririx.MeterManagement.Water
             return result;
         }
 
-        public Result GetAddressRouteDataSet(int iRouteKey, out FreeFormPager ds)
+        public Result GetAddressRouteDataSet(int iRouteKey, out FreeFormPager pager)
         {
             Result result = Result.Success;
-            ds = null;
+            pager = null;
             // Get the route address records with their meters, registers and address fields
             String strSelect = "";
 
@@ -1629,7 +1627,7 @@ namespace Welririx.MeterManagement.Water
                     " left join property.address addr on addr.addrkey =  RTA.ADDRKEY WHERE RTA.routekey = " + iRouteKey;
 
                 String strOrderBy = "Order By RTA.indexno asc";
-                ds = new FreeFormPager(strSelect, strFrom, "", strOrderBy, CurrentUser.GetProvider());
+                pager = new FreeFormPager(strSelect, strFrom, "", strOrderBy, CurrentUser.GetProvider());
             }
             return result;
         }

@@ -128,7 +128,7 @@ namespace Welririx.MeterManagement.Water
             // Save the Task:
             //
 
-            SaveStateValue(m_STATE_WaterMeterBillingRouteTask, WaterMeterBillingCycleTask.Modify);
+            SaveStateValue(m_STATE_WaterMeterBillingRouteTask, WaterMeterBillingRouteTask.Modify);
             SaveStateValue(m_STATE_ReIndex, "");
 
             return r;
@@ -182,8 +182,7 @@ namespace Welririx.MeterManagement.Water
         {
 
             Result r = base.InitialLoad();
-            object oValue = GetStateValue(m_STATE_ReIndex);
-            if (Converter.CastToString(oValue) != "REINDEX" && r.IsSuccess)
+            if (Converter.CastToString(GetStateValue(m_STATE_ReIndex)) != "REINDEX" && r.IsSuccess)
             {
 
                 WaterMeterBillingRouteTask rTask = (WaterMeterBillingRouteTask)GetStateValue(m_STATE_WaterMeterBillingRouteTask);
@@ -785,28 +784,28 @@ namespace Welririx.MeterManagement.Water
 
                 if (oRoute != null && oRoute.RouteKey > 0)
                 {
-                    FreeFormPager ds = null;
-                    r += this.GetAddressRouteDataSet(oRoute.RouteKey, out ds);
+                    FreeFormPager pager = null;
+                    r += this.GetAddressRouteDataSet(oRoute.RouteKey, out pager);
                     if (!r.IsSuccess)
                         return r;
 
-                    ds.Columns.Add(new DataColumn("colRouteAddressesKey", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colIndexNum", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colSeqNumber", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colAddress", typeof(string)));
-                    ds.Columns.Add(new DataColumn("colPosition", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colFieldCode", typeof(string)));
-                    ds.Columns.Add(new DataColumn("colMeter", typeof(string)));
-                    ds.Columns.Add(new DataColumn("colLowRegister", typeof(string)));
-                    ds.Columns.Add(new DataColumn("colHighRegister", typeof(string)));
-                    ds.Columns.Add(new DataColumn("colComments", typeof(string)));
-                    ds.Columns.Add(new DataColumn("colWaterMeterKey", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colLowRegisterKey", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colHighRegisterKey", typeof(int)));
-                    ds.Columns.Add(new DataColumn("colAddressKey", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colRouteAddressesKey", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colIndexNum", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colSeqNumber", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colAddress", typeof(string)));
+                    pager.Columns.Add(new DataColumn("colPosition", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colFieldCode", typeof(string)));
+                    pager.Columns.Add(new DataColumn("colMeter", typeof(string)));
+                    pager.Columns.Add(new DataColumn("colLowRegister", typeof(string)));
+                    pager.Columns.Add(new DataColumn("colHighRegister", typeof(string)));
+                    pager.Columns.Add(new DataColumn("colComments", typeof(string)));
+                    pager.Columns.Add(new DataColumn("colWaterMeterKey", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colLowRegisterKey", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colHighRegisterKey", typeof(int)));
+                    pager.Columns.Add(new DataColumn("colAddressKey", typeof(int)));
 
 
-                    ds.AfterPage += new EventHandler<PagerEventArgs>(MeterRouteDelegate);
+                    pager.AfterPage += new EventHandler<PagerEventArgs>(MeterRouteDelegate);
 
                     object oValue = GetControlValue(GetDecoratedName("gridMeterPositions"));
 
@@ -816,7 +815,7 @@ namespace Welririx.MeterManagement.Water
                         r += gsMeterPos.ClearData();
                         if (r.IsSuccess)
                         {
-                            r += gsMeterPos.AddData(ds);
+                            r += gsMeterPos.AddData(pager);
                         }
                     }
                     else
@@ -824,7 +823,7 @@ namespace Welririx.MeterManagement.Water
                         Grid theGrid = (Grid)this.FindControl("gridMeterPositions");
                         if (theGrid != null)
                         {
-                            r += theGrid.AddData(ds);
+                            r += theGrid.AddData(pager);
                         }
                         else
                         {
@@ -833,7 +832,7 @@ namespace Welririx.MeterManagement.Water
                         }
                     }
                     int iCount = 0;
-                    ds.TryGetTotalCount(true, ref iCount);
+                    pager.TryGetTotalCount(true, ref iCount);
                     if (iCount > 0)
                     {
                         ShowHideModifyTransferLabels(true);
@@ -857,11 +856,11 @@ namespace Welririx.MeterManagement.Water
 
             return r;
         }
-        public Result GetAddressRouteDataSet(int iRouteKey, out FreeFormPager ds)
+        public Result GetAddressRouteDataSet(int iRouteKey, out FreeFormPager pager)
         {
             Result r = Result.Success;
 
-            ds = null;
+            pager = null;
             string sSelect = "";
 
             if (iRouteKey > 0)
@@ -872,7 +871,7 @@ namespace Welririx.MeterManagement.Water
 
                 try
                 {
-                    ds = new FreeFormPager(sSelect, sFrom, "", sOrderBy, this.CurrentUser.GetProvider());
+                    pager = new FreeFormPager(sSelect, sFrom, "", sOrderBy, this.CurrentUser.GetProvider());
                 }
                 catch (Exception e)
                 {

@@ -1,6 +1,6 @@
 namespace Welririx.MeterManagement.Water
 {
-	// Custom UserControl
+	// Custom Page
 	public class WaterMeterBillingTransferMeterPositions : Welririx.UI.Web.Controls.Page
 	{
 		protected Welririx.UI.Web.Controls.NavigationBar navBar;
