@@ -658,40 +658,40 @@ namespace Welririx.MeterManagement.Water
             (string p_sMsgID, string p_sTitle, string p_sDelegateName, string p_sAppend, string p_sControlId)
         {
             Result result = Result.Success;
-            string sMsgID = p_sMsgID;
-            result = Welririx.Core.ServerApplication.Strings.LoadLocalString(ref sMsgID, this, p_sMsgID);
+            string sMessage = p_sMsgID;
+            result = Welririx.Core.ServerApplication.Strings.LoadLocalString(ref sMessage, this, p_sMsgID);
 
             if (result.IsSuccess)
             {
                 if (!p_sAppend.Equals(NullDefault.StringDefault))
                 {
-                    sMsgID = p_sAppend + " " + sMsgID;
+                    sMessage = p_sAppend + " " + sMessage;
                 }
 
                 if (p_sDelegateName.Equals(NullDefault.StringDefault))
                 {
                     if (p_sControlId.Equals(NullDefault.StringDefault))
                     {
-                        result += OpenMessageBox(p_sTitle, sMsgID, Page);
+                        result += OpenMessageBox(p_sTitle, sMessage, Page);
                     }
                     else
                     {
                         result += this.Page.AddCommand(
-                            new CmdSetValidationMsg(GetDecoratedName(p_sControlId), sMsgID));
+                            new CmdSetValidationMsg(GetDecoratedName(p_sControlId), sMessage));
                     }
                 }
                 else
 
                     if (p_sDelegateName.Equals("OnConfirmTransferOtherMeterPositions"))
                     {
-                        result += OpenMessageBox(sMsgID, CmdShowMessageBox.MessageBoxType.Question,
+                        result += OpenMessageBox(sMessage, CmdShowMessageBox.MessageBoxType.Question,
                             new EventDelegate(OnConfirmTransferOtherMeterPositions),
                             CmdShowMessageBox.MessageBoxButton.ButtonYesNo);
                     }
                     else
                         if (p_sDelegateName.Equals("OnConfirmOverwriteScheduledRoute"))
                         {
-                            result += OpenMessageBox(sMsgID, CmdShowMessageBox.MessageBoxType.Question,
+                            result += OpenMessageBox(sMessage, CmdShowMessageBox.MessageBoxType.Question,
                                 new EventDelegate(OnConfirmOverwriteScheduledRoute),
                                 CmdShowMessageBox.MessageBoxButton.ButtonYesNo);
                         }

@@ -1095,19 +1095,19 @@ namespace Welririx.MeterManagement.Water
             //
             //Get Selected rows from StateValue
             //
-            GridState.GridRowCollection grGridRow = (GridState.GridRowCollection)GetStateValue(m_STATE_GridState);
+            GridState.GridRowCollection selectedRows = (GridState.GridRowCollection)GetStateValue(m_STATE_GridState);
 
-            if (grGridRow != null)
+            if (selectedRows != null)
             {
                 Boolean bAbove = (Boolean)base.GetControlValueContaining("rbAbove");
 
                 if (bAbove)
                 {
-                    r += MoveIndexUp(grGridRow, refIndexNumber);
+                    r += MoveIndexUp(selectedRows, refIndexNumber);
                 }
                 else
                 {
-                    r += MoveIndexDown(grGridRow, refIndexNumber);
+                    r += MoveIndexDown(selectedRows, refIndexNumber);
                 }
 
             }
